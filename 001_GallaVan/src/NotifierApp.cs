@@ -55,6 +55,8 @@ public class NotifierApp : ApplicationContext
                 break;
             }
         }
+
+        _invisibleForm.Invoke(new Action(ExitThread)); // End Application.Run once the input has ended
     }
 
     private void HandlePipeMessage(string jsonPayload)

@@ -1,0 +1,113 @@
+// Stand-in for the Windows toast notification platform (Microsoft.Toolkit.Uwp.Notifications),
+// which needs Windows itself. Only the members that GallaVan calls are here; a toast is shown as
+// a small top-most window (see ToastWindow).
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Windows.UI.Notifications;
+
+namespace Microsoft.Toolkit.Uwp.Notifications;
+
+public enum ToastScenario
+{
+    Default,
+    IncomingCall
+}
+
+public enum ToastActivationType
+{
+    Foreground,
+    Background
+}
+
+public enum ToastGenericAppLogoCrop
+{
+    Default,
+    Circle
+}
+
+public class ToastAudio
+{
+    public bool Silent { get; set; }
+}
+
+public class ToastContentBuilder
+{
+    private readonly List<string> _texts = new List<string>();
+    private readonly List<Tuple<string, string>> _buttons = new List<Tuple<string, string>>();
+    private Uri _appLogo;
+    private ToastGenericAppLogoCrop _appLogoCrop;
+
+    // Every toast of the stand-in stays until it is clicked or removed, so the scenario changes nothing.
+    public ToastContentBuilder SetToastScenario(ToastScenario scenario)
+    {
+        return this;
+    }
+
+    public ToastContentBuilder AddText(string text)
+    {
+        _texts.Add(text);
+        return this;
+    }
+
+    // The stand-in plays no sound.
+    public ToastContentBuilder AddAudio(ToastAudio audio)
+    {
+        return this;
+    }
+
+    public ToastContentBuilder AddButton(string content, ToastActivationType activationType, string arguments)
+    {
+        _buttons.Add(Tuple.Create(content, arguments));
+        return this;
+    }
+
+    public ToastContentBuilder AddAppLogoOverride(Uri uri, ToastGenericAppLogoCrop hintCrop)
+    {
+        _appLogo = uri;
+        _appLogoCrop = hintCrop;
+        return this;
+    }
+
+    public void Show(Action<ToastNotification> customize)
+    {
+        var toast = new ToastNotification();
+        customize?.Invoke(toast);
+        ToastNotificationManagerCompat.History.Show(new ToastWindow(toast, _texts, _buttons, _appLogo, _appLogoCrop));
+    }
+}
+
+public static class ToastNotificationManagerCompat
+{
+    public static ToastNotificationHistoryCompat History { get; } = new ToastNotificationHistoryCompat();
+}
+
+public class ToastNotificationHistoryCompat
+{
+    private readonly List<ToastWindow> _shown = new List<ToastWindow>();
+
+    internal void Show(ToastWindow window)
+    {
+        var area = Screen.PrimaryScreen.WorkingArea;
+        window.Location = new System.Drawing.Point(area.Right - window.Width - 10, area.Bottom - (window.Height + 10) * (_shown.Count + 1));
+        window.FormClosed += (sender, e) => _shown.Remove(window);
+        _shown.Add(window);
+        window.Show();
+    }
+
+    public void Remove(string tag)
+    {
+        foreach (var window in _shown.FindAll(w => w.Toast.Tag == tag))
+        {
+            window.Close();
+        }
+    }
+
+    public void Clear()
+    {
+        foreach (var window in _shown.ToArray())
+        {
+            window.Close();
+        }
+    }
+}
