@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace DorbeTro
@@ -11,6 +12,13 @@ namespace DorbeTro
     ///</summary>
     public class MainForm : Form
     {
+        #region 常數
+        /// <summary>
+        /// 隱藏主選單後等待其下視窗重繪再截圖的毫秒數
+        /// </summary>
+        private const int HIDE_BEFORE_CAPTURE_MILLISECONDS = 200;
+        #endregion
+
         #region 變數
         /// <summary>
         /// 截圖按鈕
@@ -49,6 +57,13 @@ namespace DorbeTro
         private void ScreenshotButtonOnClick(object sender, EventArgs e)
         {
             this.Hide();
+            // Messages are pumped for a moment, so that the windows under the main window repaint before the capture.
+            DateTime captureTime = DateTime.Now.AddMilliseconds(MainForm.HIDE_BEFORE_CAPTURE_MILLISECONDS);
+            while (DateTime.Now < captureTime)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
             Rectangle screenBounds = Screen.PrimaryScreen.Bounds;
             this._editorForm = new EditorForm(screenBounds.Location, screenBounds.Size) { ShowInTaskbar = false };
             using (Bitmap screenImage = new Bitmap(screenBounds.Width, screenBounds.Height))
