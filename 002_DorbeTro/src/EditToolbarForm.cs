@@ -282,8 +282,11 @@ namespace DorbeTro
             bool isPenToolbarShown = editButtonMode == ScreenshotEditButtonType.DrawSuit || editButtonMode == ScreenshotEditButtonType.DrawText || editButtonMode == ScreenshotEditButtonType.DrawFree;
             BaseToolbar[] toolbars = { this._colorWheelToolbar, this._shapeToolbar, this._penToolbar, this._editButtonToolbar };
             bool[] isToolbarsShown = { isPenToolbarShown && this._isColorWheelOpen, editButtonMode == ScreenshotEditButtonType.DrawSuit, isPenToolbarShown, true };
+            int height = toolbars.Where((toolbar, i) => isToolbarsShown[i]).Sum(toolbar => toolbar.Height);
+            int width = toolbars.Where((toolbar, i) => isToolbarsShown[i]).Max(toolbar => toolbar.Width);
+            this.Size = new Size(width, height);
+            this.Location = new Point(this._editorForm.Right - width, this._editorForm.Bottom - height);
             int top = 0;
-            int width = 0;
             for (int i = 0; i < toolbars.Length; i++)
             {
                 toolbars[i].Visible = isToolbarsShown[i];
@@ -291,11 +294,8 @@ namespace DorbeTro
                 {
                     toolbars[i].Location = new Point(0, top);
                     top += toolbars[i].Height;
-                    width = Math.Max(width, toolbars[i].Width);
                 }
             }
-            this.Size = new Size(width, top);
-            this.Location = new Point(this._editorForm.Right - width, this._editorForm.Bottom - top);
         }
 
         /// <summary>
