@@ -57,10 +57,10 @@ public class GallaVanTests : IDisposable
         Send("ShowNotification", "G1 no logo", "G1 message", Script("other"), Path.Combine(_folder, "missing.png"));
         Send("ShowNotification", "G1 title only");
 
-        Rectangle withLogo = WaitForWindow("G1 logo");
         Rectangle withoutLogo = WaitForWindow("G1 no logo");
+        Rectangle withLogo = WaitForWindow("G1 logo");
         Assert.NotNull(FindWindow("G1 message"));
-        Assert.Equal(Color.Red.ToArgb(), ScreenPixel(withLogo.X + 34, withLogo.Y + 34).ToArgb());
+        Assert.True(DorbeTroTests.WaitFor(() => ScreenPixel(withLogo.X + 34, withLogo.Y + 34).ToArgb() == Color.Red.ToArgb()));
         Assert.NotEqual(Color.Red.ToArgb(), ScreenPixel(withoutLogo.X + 34, withoutLogo.Y + 34).ToArgb());
 
         ClickAt(withLogo.Right - 20, withLogo.Y + 5);
@@ -163,10 +163,12 @@ public class GallaVanTests : IDisposable
         return File.Exists(_launched) ? File.ReadAllText(_launched) : string.Empty;
     }
 
+    // Waits until the window is there and painted over the black screen, which is when a caller sees it.
     private static Rectangle WaitForWindow(string name)
     {
-        Assert.True(DorbeTroTests.WaitFor(() => FindWindow(name) != null), "no window " + name);
-        return FindWindow(name).Value;
+        Rectangle? window = null;
+        Assert.True(DorbeTroTests.WaitFor(() => (window = FindWindow(name)) != null && ScreenPixel(window.Value.X + 5, window.Value.Y + 5).ToArgb() != Color.Black.ToArgb()), "no window " + name);
+        return window.Value;
     }
 
     // The first window of that name in xwininfo's tree, with its place on the screen.

@@ -93,6 +93,9 @@ public class ToastNotificationHistoryCompat
         window.FormClosed += (sender, e) => _shown.Remove(window);
         _shown.Add(window);
         window.Show();
+        // Under Mono, Show pumps messages until the window is mapped, so the next toast can be shown inside
+        // this call and the paint of this one lost: it is painted again once shown.
+        window.Refresh();
     }
 
     public void Remove(string tag)
