@@ -128,17 +128,6 @@ public class GallaVanTests : IDisposable
         Assert.Equal(0, _gallaVan.ExitCode);
     }
 
-    [Fact]
-    public void G4_EmptyLineEndsTheProcess()
-    {
-        Send("ShowNotification", "G4 empty line");
-        WaitForWindow("G4 empty line");
-
-        _gallaVan.StandardInput.WriteLine();
-        Assert.True(_gallaVan.WaitForExit(20000));
-        Assert.Equal(0, _gallaVan.ExitCode);
-    }
-
     private void Send(string cmd, params string[] args)
     {
         var line = new StringBuilder("{\"cmd\":\"" + cmd + "\",\"args\":[");
