@@ -3,6 +3,7 @@
 // a small top-most window (see ToastWindow).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Windows.UI.Notifications;
 
@@ -89,7 +90,8 @@ public class ToastNotificationHistoryCompat
     internal void Show(ToastWindow window)
     {
         var area = Screen.PrimaryScreen.WorkingArea;
-        window.Location = new System.Drawing.Point(area.Right - window.Width - 10, area.Bottom - (window.Height + 10) * (_shown.Count + 1));
+        int bottom = _shown.Count > 0 ? _shown.Min(w => w.Top) : area.Bottom;
+        window.Location = new System.Drawing.Point(area.Right - window.Width - 10, bottom - window.Height - 10);
         window.FormClosed += (sender, e) => _shown.Remove(window);
         _shown.Add(window);
         window.Show();
