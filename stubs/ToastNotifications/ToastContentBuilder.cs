@@ -95,9 +95,12 @@ public class ToastNotificationHistoryCompat
         window.FormClosed += (sender, e) => _shown.Remove(window);
         _shown.Add(window);
         window.Show();
-        // Under Mono, Show pumps messages until the window is mapped, so the next toast can be shown inside
-        // this call and the paint of this one lost: it is painted again once shown.
-        window.Refresh();
+        // Under Mono, a window shown while another Form.Show waits for its own window (GallaVan's first
+        // command comes in while its hidden form is being shown) can lose the first paint of its controls.
+        foreach (Control control in window.Controls)
+        {
+            control.Refresh();
+        }
     }
 
     public void Remove(string tag)
