@@ -43,9 +43,10 @@ public class DorbeTroTests : IDisposable
         _pattern.UnlockBits(data);
         _patternForm = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = screen, BackgroundImage = _pattern, ShowInTaskbar = false };
         _patternForm.Show();
+        Assert.True(WaitFor(() => ScreenPixel(new Point(640, 512)).ToArgb() == _pattern.GetPixel(640, 512).ToArgb()));
         _mainForm = new MainForm();
         _mainForm.Show();
-        Pump(300);
+        Pump(100);
     }
 
     public void Dispose()
