@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Program.Tests;
@@ -68,8 +69,7 @@ public class GallaVanTests : IDisposable
         Assert.True(DorbeTroTests.WaitFor(() => FindWindow("G1 logo") == null));
 
         Rectangle titleOnly = WaitForWindow("G1 title only");
-        // Another spot than the last click's, which Mono would take for a double click.
-        ClickAt(titleOnly.Right - 40, titleOnly.Y + 5);
+        ClickAt(titleOnly.Right - 20, titleOnly.Y + 5);
         Assert.True(DorbeTroTests.WaitFor(() => FindWindow("G1 title only") == null));
         Assert.False(_gallaVan.HasExited);
         Assert.Equal("body\n", Launched());
@@ -172,8 +172,11 @@ public class GallaVanTests : IDisposable
         return new Rectangle(int.Parse(match.Groups[3].Value), int.Parse(match.Groups[4].Value), int.Parse(match.Groups[1].Value), int.Parse(match.Groups[2].Value));
     }
 
+    // Mono takes two clicks at the same client point within the double-click time for a double click, even
+    // on two windows, and raises no Click for the second: each click waits that time out first.
     private static void ClickAt(int x, int y)
     {
+        System.Threading.Thread.Sleep(SystemInformation.DoubleClickTime + 100);
         Run("xdotool", "mousemove " + x + " " + y + " click 1");
     }
 

@@ -86,6 +86,7 @@ public static class ToastNotificationManagerCompat
 public class ToastNotificationHistoryCompat
 {
     private readonly List<ToastWindow> _shown = new List<ToastWindow>();
+    private readonly List<ToastWindow> _waiting = new List<ToastWindow>();
 
     internal void Show(ToastWindow window)
     {
@@ -94,12 +95,24 @@ public class ToastNotificationHistoryCompat
         window.Location = new System.Drawing.Point(area.Right - window.Width - 10, bottom - window.Height - 10);
         window.FormClosed += (sender, e) => _shown.Remove(window);
         _shown.Add(window);
-        window.Show();
-        // Under Mono, a window shown while another Form.Show waits for its own window (GallaVan's first
-        // command comes in while its hidden form is being shown) can lose the first paint of its controls.
-        foreach (Control control in window.Controls)
+        // Under Mono, Form.Show handles other messages until its window is mapped (GallaVan's first command
+        // can come in while its hidden form is being shown), and a window shown from inside that loses its
+        // paint and its clicks; so toasts are shown when the message loop is idle.
+        _waiting.Add(window);
+        if (_waiting.Count == 1)
         {
-            control.Refresh();
+            Application.Idle += ShowWaiting;
+        }
+    }
+
+    private void ShowWaiting(object sender, EventArgs e)
+    {
+        Application.Idle -= ShowWaiting;
+        var waiting = _waiting.ToArray();
+        _waiting.Clear();
+        foreach (var window in waiting.Where(w => !w.IsDisposed))
+        {
+            window.Show();
         }
     }
 
