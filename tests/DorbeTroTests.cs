@@ -361,13 +361,17 @@ public class DorbeTroTests : IDisposable
         return toolbar.Controls[0].Controls[Convert.ToInt32(buttonType).ToString()];
     }
 
-    // A disabled Revert or CancelRevert is drawn with a light label, an enabled one with black.
+    // A disabled Revert or CancelRevert is drawn with a light label, an enabled one with black; read off the screen, as the user sees it.
     private bool ToolbarButtonEnabled(ScreenshotEditButtonType buttonType)
     {
         Control button = ToolbarButton(buttonType);
+        Pump(30);
         using (Bitmap bitmap = new Bitmap(button.Width, button.Height))
         {
-            button.DrawToBitmap(bitmap, new Rectangle(Point.Empty, button.Size));
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.CopyFromScreen(button.PointToScreen(Point.Empty), Point.Empty, button.Size);
+            }
             for (int x = 0; x < bitmap.Width; x++)
             {
                 for (int y = 0; y < bitmap.Height; y++)

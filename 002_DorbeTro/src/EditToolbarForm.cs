@@ -103,9 +103,9 @@ namespace DorbeTro
             this._shapeToolbar = this.CreateToolbar(ScreenshotEditButtonTwoLvOneType.Rectangle, this.ShapeButtonOnClick);
             this._penToolbar = this.CreateToolbar(ScreenshotEditButtonTwoLvTwoType.Small, this.PenButtonOnClick);
             this._editButtonToolbar = this.CreateToolbar(ScreenshotEditButtonType.Revert, this.EditButtonOnClick);
-            this._editorForm.BaseStackChangeEvent += (object sender, EventArgs e) => { this._editButtonToolbar.Refresh(); };
-            this._editorForm.PreStackChangeEvent += (object sender, EventArgs e) => { this._editButtonToolbar.Refresh(); };
-            this._editorForm.EditToolbarNeedRefreshEvent += (object sender, EventArgs e) => { this.Refresh(); };
+            this._editorForm.BaseStackChangeEvent += (object sender, EventArgs e) => { this.RefreshToolbarButtons(); };
+            this._editorForm.PreStackChangeEvent += (object sender, EventArgs e) => { this.RefreshToolbarButtons(); };
+            this._editorForm.EditToolbarNeedRefreshEvent += (object sender, EventArgs e) => { this.RefreshToolbarButtons(); };
             this._editorForm.TopMostSettingEvent += (object sender, EventArgs e) =>
             {
                 this.TopMost = (bool)sender;
@@ -274,6 +274,9 @@ namespace DorbeTro
             BaseToolbar toolbar = new BaseToolbar(new Size((TOOLBAR_BUTTON_SIZE + TOOLBAR_BUTTON_RANGE) * buttonCount + TOOLBAR_BUTTON_RANGE, TOOLBAR_HEIGHT), new Label { Size = new Size(TOOLBAR_BUTTON_SIZE, TOOLBAR_BUTTON_SIZE) }, buttonType);
             toolbar.Click += buttonOnClick;
             toolbar.ButtonPaint += this.ToolbarButtonOnPaint;
+            // BaseToolbar's own hover Refresh does not reach its buttons under Mono, so the button itself is repainted.
+            toolbar.ButtonMouseEnterAfter += (object sender, EventArgs e) => { ((Control)sender).Refresh(); };
+            toolbar.ButtonMouseLeaveAfter += (object sender, EventArgs e) => { ((Control)sender).Refresh(); };
             this.Controls.Add(toolbar);
             return toolbar;
         }
@@ -308,8 +311,19 @@ namespace DorbeTro
         /// </summary>
         private void AfterButtonClick()
         {
-            this.Refresh();
+            this.RefreshToolbarButtons();
             this._editorForm.Focus();
+        }
+
+        /// <summary>
+        /// 重繪各工具列的按鈕(Mono 的 Refresh 只重繪控制項與其直接子控制項，按鈕在工具列的外觀 Panel 之內)
+        /// </summary>
+        private void RefreshToolbarButtons()
+        {
+            foreach (BaseToolbar toolbar in this.Controls.OfType<BaseToolbar>())
+            {
+                toolbar.Controls[0].Refresh();
+            }
         }
         #endregion
     }
