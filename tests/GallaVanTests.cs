@@ -115,10 +115,12 @@ public class GallaVanTests : IDisposable
     }
 
     [Fact]
-    public void G4_ProcessEndsWhenInputEnds_UnknownCmdIgnored()
+    public void G4_ProcessEndsWhenInputEnds_UnknownCmdAndBadLinesIgnored()
     {
         Send("ShowNotification", "G4 before");
         _gallaVan.StandardInput.WriteLine("{\"cmd\":\"Unknown\",\"args\":[]}");
+        _gallaVan.StandardInput.WriteLine("not json");
+        _gallaVan.StandardInput.WriteLine("{\"cmd\":\"ShowNotification\"}");
         Send("ShowNotification", "G4 after");
         WaitForWindow("G4 after");
         Assert.NotNull(FindWindow("G4 before"));

@@ -54,6 +54,10 @@ public class NotifierApp : ApplicationContext
             {
                 break;
             }
+            catch (Exception)
+            {
+                // Skip a line that is not a command that can be handled, and read on
+            }
         }
 
         _invisibleForm.Invoke(new Action(ExitThread)); // End Application.Run once the input has ended
