@@ -159,6 +159,12 @@ public class DorbeTroTests : IDisposable
         Assert.Equal("Hey", label.Text);
 
         Raise(label, "OnClick", EventArgs.Empty);
+        Raise(textBox, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+        ClickToolbar(ScreenshotEditButtonType.DrawText);
+        Assert.Same(label, _drawLayer.Controls.OfType<Label>().Single());
+        Assert.Equal("Hey", label.Text);
+
+        Raise(label, "OnClick", EventArgs.Empty);
         textBox.Text = string.Empty;
         ClickToolbar(ScreenshotEditButtonType.DrawText);
         Assert.Empty(_drawLayer.Controls.OfType<Label>());
@@ -322,6 +328,18 @@ public class DorbeTroTests : IDisposable
         Assert.True(_editor.IsDisposed);
         Assert.True(_mainForm.Visible);
         Assert.Equal(before.Length, Directory.GetFiles(pictures, "*.png").Length);
+
+        // The pixelation thread ends without waiting for the UI thread, which joins it when the editor closes.
+        _mainForm.Controls.OfType<Button>().Single().PerformClick();
+        _editor = Application.OpenForms.OfType<EditorForm>().Single();
+        _drawLayer = SubForm(0);
+        Thread pixelation = (Thread)typeof(EditorForm).GetField("_pixelatedImageMakerThread", Hidden).GetValue(_editor);
+        Assert.True(pixelation.IsAlive);
+        bool endedAlone = pixelation.Join(5000);
+        Assert.True(WaitFor(() => !pixelation.IsAlive));
+        Assert.True(endedAlone);
+        PressKey('\x1b');
+        Assert.True(_editor.IsDisposed);
     }
 
     private void OpenEditor()
@@ -331,7 +349,7 @@ public class DorbeTroTests : IDisposable
         _editor = Application.OpenForms.OfType<EditorForm>().Single();
         _drawLayer = SubForm(0);
         _toolbar = Application.OpenForms.OfType<EditToolbarForm>().Single();
-        // The pixelation thread ends with an Invoke, so messages are pumped until it is done.
+        // The pixelation thread is waited for, so that pixelated regions are cut from its whole pixelated copy.
         Thread pixelation = (Thread)typeof(EditorForm).GetField("_pixelatedImageMakerThread", Hidden).GetValue(_editor);
         Assert.True(WaitFor(() => !pixelation.IsAlive));
         Pump(50);

@@ -320,10 +320,12 @@ namespace DorbeTro
             this._drawTextBox = new TranparentTextBox();
             this._drawTextBox.KeyDown += (object sender, KeyEventArgs e) =>
             {
-                // Escape hides and clears the box without committing. The next
-                // TextModeNewActionSave then finds empty text and adds no label.
+                // Escape hides and clears the box without committing, and leaves a label being
+                // edited as it was. The next TextModeNewActionSave then finds empty text and no
+                // edit label, and changes nothing.
                 if (e.KeyCode == Keys.Escape)
                 {
+                    this._drawTextModeEditLabel = null;
                     this._drawTextBox.Hide();
                     this._drawTextBox.Clear();
                     this._drawForm.Focus();
@@ -519,18 +521,20 @@ namespace DorbeTro
                     this._backgroundPictureBox.Refresh();
 
                     // The pixelated copy of the whole image is made off the UI thread, from yet
-                    // another copy of the image. Until it is ready, _pixelatedImage is null and
-                    // SynthesisPixelatedCanvas pixelates pieces on demand.
+                    // another copy of the image, taken here so that the thread never touches the
+                    // bitmap that the UI thread paints. Until it is ready, _pixelatedImage is null
+                    // and SynthesisPixelatedCanvas pixelates pieces on demand.
+                    Bitmap temp = new Bitmap(this._image);
                     this._pixelatedImageMakerThread = new Thread(() =>
                     {
-                        Bitmap temp = new Bitmap(this._image);
                         this._pixelatedImage = this.CreatePixelatedImage(temp, EditorForm.PIXELATED_IMAGE_CELL_SIZE);
                         AfterCreatePixelatedImage ac = () => { this._canvasForm.Refresh(); };
                         try
                         {
-                            // Invoke runs the refresh on the UI thread. It throws if the form has
-                            // already closed.
-                            this.Invoke(ac);
+                            // BeginInvoke posts the refresh to the UI thread without waiting for
+                            // it, so Close can join this thread. It throws if the form has already
+                            // closed.
+                            this.BeginInvoke(ac);
                         }
                         catch (Exception)
                         {
@@ -587,8 +591,8 @@ namespace DorbeTro
             // The canvas drawing thread is stopped first, because it draws on graphics taken from
             // the sub forms.
             this._supportCanvasor.DrawThreadClose();
-            // The pixelation thread is joined before the sub forms close, so that its Invoke does
-            // not run against closed forms.
+            // The pixelation thread is joined before the sub forms close, so that it posts its
+            // refresh while they are open.
             if(this._pixelatedImageMakerThread != null && this._pixelatedImageMakerThread.IsAlive) { this._pixelatedImageMakerThread.Join(); }
             this._drawForm.Close();
             this._canvasForm.Close();
