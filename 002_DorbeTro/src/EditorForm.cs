@@ -1169,8 +1169,11 @@ namespace DorbeTro
                         {
                             // The curve is drawn on the screen and on the off-screen bitmap.
                             // TransferPicBox later cuts the saved shape out of that bitmap.
-                            this._gra.DrawCurve(new Pen(this.GetColor(drawFree), fPS), this._pointQueue.ToArray());
-                            this._canvas.DrawCurve(new Pen(this.GetColor(drawFree), fPS), this._pointQueue.ToArray());
+                            using (Pen pen = new Pen(this.GetColor(drawFree), fPS))
+                            {
+                                this._gra.DrawCurve(pen, this._pointQueue.ToArray());
+                                this._canvas.DrawCurve(pen, this._pointQueue.ToArray());
+                            }
                         }
                         break;
                     case ScreenshotEditButtonType.DrawSuit:
@@ -1480,6 +1483,7 @@ namespace DorbeTro
                     // In DrawSuit and DrawFree, a new off-screen bitmap of the box's size is made
                     // on each paint and cleared to the transparency key. The next shape or stroke
                     // then starts empty.
+                    this._canvas?.Dispose();
                     this._canvas = null;
                     this._canvasBitmap.Dispose();
                     GC.Collect();
@@ -2156,8 +2160,10 @@ namespace DorbeTro
         private Bitmap FinishEditRedrawVersion()
         {
             Bitmap returnBitmap = new Bitmap(this.Size.Width, this.Size.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            Graphics returnGraphics = Graphics.FromImage(returnBitmap);
-            this.ReSynthesisCanvas(returnGraphics);
+            using (Graphics returnGraphics = Graphics.FromImage(returnBitmap))
+            {
+                this.ReSynthesisCanvas(returnGraphics);
+            }
             return returnBitmap;
         }
 
@@ -2384,11 +2390,18 @@ namespace DorbeTro
                 // image.
                 if (this._pixelatedImage != null)
                 {
-                    targetGra.DrawImage(this._pixelatedImage.Clone(new Rectangle(index, imageSize), System.Drawing.Imaging.PixelFormat.Undefined), index);
+                    using (Bitmap piece = this._pixelatedImage.Clone(new Rectangle(index, imageSize), System.Drawing.Imaging.PixelFormat.Undefined))
+                    {
+                        targetGra.DrawImage(piece, index);
+                    }
                 }
                 else
                 {
-                    targetGra.DrawImage(this.CreatePixelatedImage(this._image.Clone(new Rectangle(index, imageSize), System.Drawing.Imaging.PixelFormat.Undefined), EditorForm.PIXELATED_IMAGE_CELL_SIZE), index);
+                    using (Bitmap piece = this._image.Clone(new Rectangle(index, imageSize), System.Drawing.Imaging.PixelFormat.Undefined))
+                    using (Bitmap pixelatedPiece = this.CreatePixelatedImage(piece, EditorForm.PIXELATED_IMAGE_CELL_SIZE))
+                    {
+                        targetGra.DrawImage(pixelatedPiece, index);
+                    }
                 }
             }
         }

@@ -253,7 +253,7 @@ namespace DorbeTro.Screenshot
             }
 
             // 釋出工具按鈕資訊。
-            foreach (Control item in _toolbarPanel.Controls)
+            foreach (Control item in _toolbarPanel.Controls.Cast<Control>().ToList())
             {
                 item.Dispose();
             }
