@@ -24,7 +24,7 @@ public class GallaVanTests : IDisposable
         _launched = Path.Combine(_folder, "launched.txt");
         string testFolder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
         string configuration = Path.GetFileName(Path.GetDirectoryName(testFolder));
-        string exe = Path.GetFullPath(Path.Combine(testFolder, "..", "..", "..", "..", "001_GallaVan", "bin", configuration, "net48", "GallaVan.exe"));
+        string exe = Path.GetFullPath(Path.Combine(testFolder, "..", "..", "..", "..", "GallaVan", "bin", configuration, "net48", "GallaVan.exe"));
         _gallaVan = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"")
         {
             UseShellExecute = false,
