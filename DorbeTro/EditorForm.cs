@@ -98,12 +98,12 @@ namespace DorbeTro
         /// <summary>
         /// 此截圖使用者接口的尺寸
         /// </summary>
-        private System.Drawing.Size _initSize;
+        private Size _initSize;
 
         /// <summary>
         /// 此截圖使用者接口的位置
         /// </summary>
-        private System.Drawing.Point _initLocation;
+        private Point _initLocation;
 
         /// <summary>
         /// 此截圖使用者接口所need編輯的圖片
@@ -113,7 +113,7 @@ namespace DorbeTro
         /// <summary>
         /// 文字框描繪時要基於固定的圖片尺寸
         /// </summary>
-        private System.Drawing.Size _fixedDrawWordTextBoxSize;
+        private Size _fixedDrawWordTextBoxSize;
 
         /// <summary>
         /// TextRendererBox描繪時要基於固定的圖片尺寸
@@ -123,7 +123,7 @@ namespace DorbeTro
         /// <summary>
         /// 螢幕截圖游標圖形復刻
         /// </summary>
-        private readonly System.Windows.Forms.Cursor _screenshotCursor;
+        private readonly Cursor _screenshotCursor;
 
         /// <summary>
         /// 編輯行為堆疊區塊
@@ -1059,7 +1059,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖表單<滑鼠左鍵按下，畫文字模式>
         /// </summary>
-        private void TextFormModeOnMousedown(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void TextFormModeOnMousedown(object sender, MouseEventArgs e)
         {
             this.TextModeNewActionSave();
             this._drawTextBox.Location = e.Location;
@@ -1077,7 +1077,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖文字輔助框<滑鼠左鍵按下>
         /// </summary>
-        private void TextBoxOnMousedown(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void TextBoxOnMousedown(object sender, MouseEventArgs e)
         {
             switch (e.Button)
             {
@@ -1090,7 +1090,7 @@ namespace DorbeTro
         /// <summary>
         /// 座標編輯臨時修正用檢查控制
         /// </summary>
-        private void ControlOnMousedown(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void ControlOnMousedown(object sender, MouseEventArgs e)
         {
             switch (e.Button)
             {
@@ -1113,7 +1113,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖表單<滑鼠左鍵按下時拖拉移動中>
         /// </summary>
-        private void DrawFormOnMousemove(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void DrawFormOnMousemove(object sender, MouseEventArgs e)
         {
             if (this._isDraw)
             {
@@ -1207,7 +1207,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖文字輔助框<滑鼠左鍵按下時拖拉移動中>
         /// </summary>
-        private void TextBoxOnMousemove(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void TextBoxOnMousemove(object sender, MouseEventArgs e)
         {
             if (this._drawTextBox.selectedFlag)
             {
@@ -1219,7 +1219,7 @@ namespace DorbeTro
         /// <summary>
         /// Control時拖拉移動中
         /// </summary>
-        private void ControlOnMousemove(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void ControlOnMousemove(object sender, MouseEventArgs e)
         {
             if (this._targetModeCDM.IsDrag)
             {
@@ -1246,7 +1246,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖表單<滑鼠左鍵放開>
         /// </summary>
-        private void DrawFormOnMouseup(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void DrawFormOnMouseup(object sender, MouseEventArgs e)
         {
             switch (e.Button)
             {
@@ -1302,7 +1302,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖文字輔助框<滑鼠左鍵放開>
         /// </summary>
-        private void TextBoxOnMouseup(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void TextBoxOnMouseup(object sender, MouseEventArgs e)
         {
             switch (e.Button)
             {
@@ -1315,7 +1315,7 @@ namespace DorbeTro
         /// <summary>
         /// 座標移動操作資訊記錄，與暫時圖形操作行為監視<滑鼠左鍵放開>
         /// </summary>
-        private void ControlOnMouseup(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void ControlOnMouseup(object sender, MouseEventArgs e)
         {
             switch (e.Button)
             {
@@ -1398,7 +1398,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖文字輔助框<游標輔助refresh點擊>
         /// </summary>
-        private void TextBoxOnClick(object sender, System.EventArgs e)
+        private void TextBoxOnClick(object sender, EventArgs e)
         {
             if (this._drawTextBox.textBoxControl.SelectionLength == 0)
             {
@@ -1410,7 +1410,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖文字輔助框<滑鼠左鍵雙擊>
         /// </summary>
-        private void DrawTextLabelOnClick(object sender, System.EventArgs e)
+        private void DrawTextLabelOnClick(object sender, EventArgs e)
         {
             switch (this.EditbuttonMode)
             {
@@ -1524,7 +1524,7 @@ namespace DorbeTro
         /// <summary>
         /// 單一控制轉存畫布的繪圖動作
         /// </summary>
-        private void LensPictureBoxOnPaint(object sender, System.Windows.Forms.PaintEventArgs e)
+        private void LensPictureBoxOnPaint(object sender, PaintEventArgs e)
         {
             PictureBox picTemp = (PictureBox)sender;
             e.Graphics.DrawImage(picTemp.Image, 0, 0);
@@ -2010,7 +2010,7 @@ namespace DorbeTro
                     case "label"://已敘述型類
                         // The label being edited is skipped here because the text box is showing
                         // its text at the same place. Drawing both would show the text twice.
-                        if ((Label)controlTemp != this._drawTextModeEditLabel)
+                        if (controlTemp != this._drawTextModeEditLabel)
                         {
                             // The rectangle is moved in by _fixedTextRendererBoxSize to line up
                             // with a text box's inner text. With (2,2), a label at (100,50) sized
@@ -2025,7 +2025,7 @@ namespace DorbeTro
         /// <summary>
         /// 將繪圖緩衝物件還原
         /// </summary>
-        private void DrawSuitCanvas(System.Drawing.Graphics graphic)
+        private void DrawSuitCanvas(Graphics graphic)
         {
             this.DrawSuitCanvas(graphic, this._suitModeDrawShape.End);
         }
@@ -2033,7 +2033,7 @@ namespace DorbeTro
         /// <summary>
         /// 將繪圖緩衝物件還原
         /// </summary>
-        private void DrawSuitCanvas(System.Drawing.Graphics graphic, System.Drawing.Point end)
+        private void DrawSuitCanvas(Graphics graphic, Point end)
         {
             this.DrawSuitCanvas(graphic, end, this.GetColor(this.DrawSuitValue));
         }
@@ -2041,7 +2041,7 @@ namespace DorbeTro
         /// <summary>
         /// 將繪圖緩衝物件還原
         /// </summary>
-        private void DrawSuitCanvas(System.Drawing.Graphics graphic, System.Drawing.Point end, System.Drawing.Color penColor)
+        private void DrawSuitCanvas(Graphics graphic, Point end, Color penColor)
         {
             this.DrawSuitCanvas(graphic, end, penColor, this.DrawSuitValue.ShapeType);
         }
@@ -2049,7 +2049,7 @@ namespace DorbeTro
         /// <summary>
         /// 將繪圖緩衝物件還原
         /// </summary>
-        private void DrawSuitCanvas(System.Drawing.Graphics graphic, System.Drawing.Point end, System.Drawing.Color penColor, ScreenshotEditButtonTwoLvOneType shapeType)
+        private void DrawSuitCanvas(Graphics graphic, Point end, Color penColor, ScreenshotEditButtonTwoLvOneType shapeType)
         {
             // The thickness enum value plus one is the pen width in pixels.
             this.DrawSuitCanvas(graphic, end, penColor, shapeType, Convert.ToInt32(this.DrawSuitValue.PenType.PenThicknessDegree) + 1);
@@ -2058,7 +2058,7 @@ namespace DorbeTro
         /// <summary>
         /// 將繪圖緩衝物件還原
         /// </summary>
-        private void DrawSuitCanvas(System.Drawing.Graphics graphic, System.Drawing.Point end, System.Drawing.Color penColor, ScreenshotEditButtonTwoLvOneType shapeType, int penThicknessDegree)
+        private void DrawSuitCanvas(Graphics graphic, Point end, Color penColor, ScreenshotEditButtonTwoLvOneType shapeType, int penThicknessDegree)
         {
             Rectangle? replaceRectangle = ConvertDrawShapeToRectangle(RefineDrawShape(this._suitModeDrawShape.Start, end));
             if (replaceRectangle != null)
@@ -2067,15 +2067,15 @@ namespace DorbeTro
                 switch (shapeType)
                 {
                     case ScreenshotEditButtonTwoLvOneType.Circle:
-                        graphic.DrawEllipse(new System.Drawing.Pen(penColor, penThicknessDegree), replaceRectangle2);
+                        graphic.DrawEllipse(new Pen(penColor, penThicknessDegree), replaceRectangle2);
                         break;
                     case ScreenshotEditButtonTwoLvOneType.Rectangle:
-                        graphic.DrawRectangle(new System.Drawing.Pen(penColor, penThicknessDegree), replaceRectangle2);
+                        graphic.DrawRectangle(new Pen(penColor, penThicknessDegree), replaceRectangle2);
                         break;
                     case ScreenshotEditButtonTwoLvOneType.Line:
                         // A line uses the raw start and end points, so it keeps the direction the
                         // user dragged.
-                        graphic.DrawLine(new System.Drawing.Pen(penColor, penThicknessDegree), this._suitModeDrawShape.Start, end);
+                        graphic.DrawLine(new Pen(penColor, penThicknessDegree), this._suitModeDrawShape.Start, end);
                         break;
                 }
             }
@@ -2127,7 +2127,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖區塊歸納
         /// </summary>
-        private static DrawShape? RefineDrawShape(System.Drawing.Point p1, System.Drawing.Point p2)
+        private static DrawShape? RefineDrawShape(Point p1, Point p2)
         {
             // Gives the top-left and bottom-right corners. p1 (50,40) and p2 (10,60) gives (10,40)
             // and (50,60).

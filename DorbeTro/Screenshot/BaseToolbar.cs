@@ -243,7 +243,7 @@ namespace DorbeTro.Screenshot
         public new void Dispose()
         {
             // Each mode releases only the sample storage it filled.
-            if ((BaseToolbarMode)ControlMode == BaseToolbarMode.Base)// 按照模式釋出按鈕外觀物件。
+            if (_mode == BaseToolbarMode.Base)// 按照模式釋出按鈕外觀物件。
             {
                 ControlSample.Dispose();
             }
@@ -298,7 +298,7 @@ namespace DorbeTro.Screenshot
                     {
                         // Only Button, PictureBox and Label are copied by type; any other sample
                         // type becomes a Label.
-                        switch (thisSample.GetType().Name.ToString().ToLower())
+                        switch (thisSample.GetType().Name.ToLower())
                         {
                             case "button":
                                 _toolbarPanel.Controls.Add(new Button());

@@ -292,7 +292,7 @@ namespace DorbeTro.Screenshot
         /// <param name="whichBrush">清除利刷。</param>
         /// <param name="endPoint">起始座標點。</param>
         /// <param name="startPoint">終止座標點。</param>
-        private void DrawBrushByPointToPoint(Graphics targetGra, System.Drawing.Brush whichBrush, Point startPoint, Point endPoint)
+        private void DrawBrushByPointToPoint(Graphics targetGra, Brush whichBrush, Point startPoint, Point endPoint)
         {
             lock (targetGra)
             {
@@ -309,7 +309,7 @@ namespace DorbeTro.Screenshot
         /// <param name="endPoint">起始座標點。</param>
         /// <param name="startPoint">終止座標點。</param>
         /// <param name="clearFlag">是否要清除整張圖層。</param>
-        private void DrawBrushByPointToPoint(Graphics targetGra, System.Drawing.Brush whichBrush, Point startPoint, Point endPoint, bool clearFlag)
+        private void DrawBrushByPointToPoint(Graphics targetGra, Brush whichBrush, Point startPoint, Point endPoint, bool clearFlag)
         {
             lock (targetGra)
             {

@@ -1,4 +1,3 @@
-using DorbeTro.Screenshot;
 using System.Drawing;
 using System.Windows.Forms;
 namespace DorbeTro.Screenshot
