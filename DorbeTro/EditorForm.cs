@@ -835,12 +835,12 @@ namespace DorbeTro
         /// <summary>
         /// 編輯表單普通行為類方法<編輯類行為檢查，監控更動>
         /// </summary>
-        public event MouseEventHandler MouseUp;
+        public new event MouseEventHandler MouseUp;
 
         /// <summary>
         /// 編輯表單普通行為類方法<編輯類行為檢查，監控更動>
         /// </summary>
-        public event KeyPressEventHandler KeyPress;
+        public new event KeyPressEventHandler KeyPress;
 
         /// <summary>
         /// 編輯表單普通行為類方法<編輯類行為檢查，監控更動>

@@ -179,17 +179,17 @@ namespace DorbeTro.Screenshot
         /// <summary>
         /// 滑鼠左鍵被按下的事件。
         /// </summary>
-        public event MouseEventHandler MouseDown;
+        public new event MouseEventHandler MouseDown;
 
         /// <summary>
         /// 滑鼠左鍵被鬆開的事件。
         /// </summary>
-        public event MouseEventHandler MouseUp;
+        public new event MouseEventHandler MouseUp;
 
         /// <summary>
         ///  指示工具列上的按鈕被「擊發」。
         /// </summary>
-        public event EventHandler Click;
+        public new event EventHandler Click;
 
 
         //--------------------------------------------------
@@ -198,7 +198,7 @@ namespace DorbeTro.Screenshot
         /// <summary>
         /// 描繪背景圖示時，順便描繪自身需要繪製的東西。
         /// </summary>
-        public event PaintEventHandler Paint;
+        public new event PaintEventHandler Paint;
 
 
         //--------------------------------------------------
