@@ -203,7 +203,7 @@ namespace DorbeTro
         /// <summary>
         /// 繪圖緩慢吞吐的多緒控制器
         /// </summary>
-        private readonly MultithreadCanvas _supportCanvasor;
+        private readonly MultithreadCanvas _multithreadCanvas;
 
         /// <summary>
         /// 像素化多緒製作中介
@@ -303,7 +303,7 @@ namespace DorbeTro
             this._selectedControls = new List<Control>();
             this._hotkeyLCtrlFlag = false;
             this._targetModeCDM = new ControlDragMove(new Point(0, 0), new Point(0, 0), new List<Point>(), false);
-            this._supportCanvasor = new MultithreadCanvas();
+            this._multithreadCanvas = new MultithreadCanvas();
             // Extra width and height added around measured text, so the box does not clip it. With
             // (2,6), text measured at 100x20 gives a 102x26 box.
             this._fixedDrawWordTextBoxSize = new Size(2, 6);
@@ -590,7 +590,7 @@ namespace DorbeTro
         {
             // The canvas drawing thread is stopped first, because it draws on graphics taken from
             // the sub forms.
-            this._supportCanvasor.DrawThreadClose();
+            this._multithreadCanvas.DrawThreadClose();
             // The pixelation thread is joined before the sub forms close, so that it posts its
             // refresh while they are open.
             if(this._pixelatedImageMakerThread != null && this._pixelatedImageMakerThread.IsAlive) { this._pixelatedImageMakerThread.Join(); }
@@ -905,18 +905,18 @@ namespace DorbeTro
 
 
             /// 初始化繪圖緩慢吞吐的多緒控制器
-            this._supportCanvasor.CanvasThreadSleepTime = 16; //約60幀
-            this._supportCanvasor.CanvasReduceTimes = 100;
-            this._supportCanvasor.AfterDrawOver += delegate(object obj, DrawCanvasEventArgs ee)
+            this._multithreadCanvas.CanvasThreadSleepTime = 16; //約60幀
+            this._multithreadCanvas.CanvasReduceTimes = 100;
+            this._multithreadCanvas.AfterDrawOver += delegate(object obj, DrawCanvasEventArgs ee)
             {
                 // After each pass, both surfaces are cleared to BackColor. That is the
                 // transparency key of the sub forms, so cleared areas show through.
                 ee.CanvasGra.Clear(this.BackColor);
                 ee.OpaqueCanvasGra.Clear(this.BackColor);
             };
-            this._supportCanvasor.DishclothBrushColor = this.BackColor;
-            this._supportCanvasor.DishclothPenColor = this.BackColor;
-            this._supportCanvasor.DrawThreadStart();
+            this._multithreadCanvas.DishclothBrushColor = this.BackColor;
+            this._multithreadCanvas.DishclothPenColor = this.BackColor;
+            this._multithreadCanvas.DrawThreadStart();
         }
 
         /// <summary>
@@ -991,7 +991,7 @@ namespace DorbeTro
                     
                     this._suitGra = this._suitCanvasPictureBox.CreateGraphics();
                     // This is replaced by the TSAO form's graphics if that sub form loads later.
-                    this._supportCanvasor.OpaqueCanvasGra = this._suitGra;
+                    this._multithreadCanvas.OpaqueCanvasGra = this._suitGra;
                     break;
                 case SubEditFormType.TSAForm:
                     tempForm.TransparencyKey = this.BackColor;
@@ -1004,7 +1004,7 @@ namespace DorbeTro
                     pictureBoxTSA.Location = new Point(0, 0);
                     pictureBoxTSA.Size = tempForm.Size;
 
-                    this._supportCanvasor.CanvasGra = pictureBoxTSA.CreateGraphics();
+                    this._multithreadCanvas.CanvasGra = pictureBoxTSA.CreateGraphics();
                     break;
                 case SubEditFormType.TSAOForm:
                     tempForm.TransparencyKey = this.BackColor;
@@ -1014,7 +1014,7 @@ namespace DorbeTro
                     pictureBoxTSAO.Location = new Point(0, 0);
                     pictureBoxTSAO.Size = tempForm.Size;
 
-                    this._supportCanvasor.OpaqueCanvasGra = pictureBoxTSAO.CreateGraphics();
+                    this._multithreadCanvas.OpaqueCanvasGra = pictureBoxTSAO.CreateGraphics();
                     break;
             }
             tempForm.Show();
@@ -1124,7 +1124,7 @@ namespace DorbeTro
                         break;
                     case ScreenshotEditButtonType.DrawFree:
                         ScreenshotEditPenType drawFree = this.DrawFreeValue;
-                        int fPS = Convert.ToInt32(drawFree.PenThicknessDegree);
+                        int penSize = Convert.ToInt32(drawFree.PenThicknessDegree);
                         MinRectangle mR = this._freeModeMinRectangle.Value;
                         // The first point of a stroke sets both edges of the box. Later points
                         // only widen it.
@@ -1169,7 +1169,7 @@ namespace DorbeTro
                         {
                             // The curve is drawn on the screen and on the off-screen bitmap.
                             // TransferPicBox later cuts the saved shape out of that bitmap.
-                            using (Pen pen = new Pen(this.GetColor(drawFree), fPS))
+                            using (Pen pen = new Pen(this.GetColor(drawFree), penSize))
                             {
                                 this._gra.DrawCurve(pen, this._pointQueue.ToArray());
                                 this._canvas.DrawCurve(pen, this._pointQueue.ToArray());
@@ -1198,7 +1198,7 @@ namespace DorbeTro
                         this.TargetModeCheckSelectedRange();
                         // The selection box is queued to the canvas thread with false while
                         // dragging. Mouse up sends it with true.
-                        this._supportCanvasor.EnDrawCanvasQueue(this._suitModeDrawShape.Start, this._suitModeDrawShape.End, false);
+                        this._multithreadCanvas.EnDrawCanvasQueue(this._suitModeDrawShape.Start, this._suitModeDrawShape.End, false);
                         break;
                 }
             }
@@ -1282,7 +1282,7 @@ namespace DorbeTro
                         case ScreenshotEditButtonType.Target:
                             this._isDraw = false;
                             this._suitCanvasPictureBox.Refresh();
-                            this._supportCanvasor.EnDrawCanvasQueue(this._suitModeDrawShape.Start, this._suitModeDrawShape.End, true);
+                            this._multithreadCanvas.EnDrawCanvasQueue(this._suitModeDrawShape.Start, this._suitModeDrawShape.End, true);
                             break;
                         case ScreenshotEditButtonType.DrawText:
                             this.BeginInvoke((MethodInvoker)(() => {
@@ -1909,7 +1909,7 @@ namespace DorbeTro
             // of times is still present. For example, Add then Del drops the key, and Add, Del,
             // Add keeps it.
             Stack<ScreenshotEditEventLog> needRebuildStack = new Stack<ScreenshotEditEventLog>();
-            List<int> exitKeysBeDeleted = new List<int>();
+            List<int> existingKeys = new List<int>();
 
             //製造編輯區內需要的物件暫時存放區
             // 設定不做prepushAction
@@ -1932,13 +1932,13 @@ namespace DorbeTro
                     {
                         // A key that comes back after removal is appended at the end. Its draw
                         // position follows the last time it appeared.
-                        if (exitKeysBeDeleted.Contains(key))
+                        if (existingKeys.Contains(key))
                         {
-                            exitKeysBeDeleted.Remove(key);
+                            existingKeys.Remove(key);
                         }
                         else
                         {
-                            exitKeysBeDeleted.Add(key);
+                            existingKeys.Add(key);
                         }
                     }
                 }
@@ -1954,12 +1954,12 @@ namespace DorbeTro
 
             Control controlTemp;
             // 對exitKeysBeDeleted為目標的繪圖先排序，這些為畫布繪圖部分
-            while (exitKeysBeDeleted.Count > 0)
+            while (existingKeys.Count > 0)
             {
                 // Each key goes to one of two lists. A PictureBox with no Image is a pixelate
                 // region, because TransferPicBox gives those no image; all others keep their place
                 // in the second list.
-                controlTemp = this._lensControlBoxs[exitKeysBeDeleted.First()];
+                controlTemp = this._lensControlBoxs[existingKeys.First()];
                 // 自由類
                 if (controlTemp.GetType().Name.Equals("picturebox", StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -1968,29 +1968,29 @@ namespace DorbeTro
                     {
                         // The Image == null test is the only marker that tells a pixelate region
                         // apart from a drawn shape or stroke.
-                        pictureBoxNullImages.Add(exitKeysBeDeleted.First());
+                        pictureBoxNullImages.Add(existingKeys.First());
                     }
                     // 自由類--繪圖類轉存部分繪圖
                     else
                     {
-                        restTypes.Add(exitKeysBeDeleted.First());
+                        restTypes.Add(existingKeys.First());
                     }
                 }
                 // 已敘述型類
                 else
                 {
-                    restTypes.Add(exitKeysBeDeleted.First());
+                    restTypes.Add(existingKeys.First());
                 }
-                exitKeysBeDeleted.Remove(exitKeysBeDeleted.First());
+                existingKeys.Remove(existingKeys.First());
             }
             // Pixelate regions go first and everything else after them, keeping oldest-to-newest
             // order within each group. Shapes, strokes and text therefore always stay on top of
             // any pixelation, whatever order they were made in.
-            exitKeysBeDeleted.AddRange(pictureBoxNullImages.Concat(restTypes));
+            existingKeys.AddRange(pictureBoxNullImages.Concat(restTypes));
 
             // 先對exitKeysBeDeleted為目標的繪圖做畫布重描
             gra.DrawImage(this._backgroundPictureBox.Image, new PointF(0.0f, 0.0f));
-            foreach (var key in exitKeysBeDeleted)
+            foreach (var key in existingKeys)
             {
                 controlTemp = this._lensControlBoxs[key];
                 switch (controlTemp.GetType().Name.ToLower())

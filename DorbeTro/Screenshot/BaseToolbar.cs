@@ -293,7 +293,7 @@ namespace DorbeTro.Screenshot
                 {
                     // In Customize mode a value with no sample returns null and is skipped.
                     Control thisSample = _mode == BaseToolbarMode.Base ? ControlSample :
-                        SearchWitchOne(thisEnum);
+                        SearchWhichOne(thisEnum);
                     if (null != thisSample)
                     {
                         // Only Button, PictureBox and Label are copied by type; any other sample
@@ -399,7 +399,7 @@ namespace DorbeTro.Screenshot
         /// 在按鈕模板資訊搜尋指定列舉的外觀資訊。
         /// </summary>
         /// <param name="targetOne">者欲搜尋的列舉資訊。</param>
-        private Control SearchWitchOne(Enum targetOne)
+        private Control SearchWhichOne(Enum targetOne)
         {
             // The first tuple whose list holds the value wins; it returns null when no tuple
             // matches.

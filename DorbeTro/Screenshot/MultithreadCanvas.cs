@@ -111,9 +111,9 @@ namespace DorbeTro.Screenshot
         /// </summary>
         private readonly Object _lockObject;
         /// <summary>
-        /// 控制旗標。
+        /// 繪製執行緒是否已關閉。
         /// </summary>
-        private bool _systemControlflag;
+        private bool _isDrawThreadClosed;
         /// <summary>
         /// 上一次繪製的資訊。
         /// </summary>
@@ -190,7 +190,7 @@ namespace DorbeTro.Screenshot
             _brush = new SolidBrush(Color.FromArgb(255, 183, 147));      //畫布的顏色。
             _dishclothPen = new Pen(Color.White);  //反選擋色的擦子外框。
             _dishclothBrush = new SolidBrush(Color.White); //反選擋色的擦子。
-            _systemControlflag = false;//控制flag。
+            _isDrawThreadClosed = false;//繪製執行緒尚未關閉。
             _lockObject = new Object(); //鎖物件。
             _drawCanvasThread = new Thread(DrawCanvasThreadMain);   // 初始化執行序。
             _drawCanvasQueue = new Queue<DrawCanvasEventLog>();      // 初始化記錄緩衝。
@@ -224,9 +224,9 @@ namespace DorbeTro.Screenshot
             // thread has exited.
             lock (_lockObject)
             {
-                if (!_systemControlflag)    //避免重複關閉(只為了安全性)。
+                if (!_isDrawThreadClosed)    //避免重複關閉(只為了安全性)。
                 {
-                    _systemControlflag = true;
+                    _isDrawThreadClosed = true;
                     _drawCanvasThreadIsRunning = false; //關閉繪製緒。
                     // The drawing thread must not take _lockObject, or this join would never
                     // return.
@@ -528,9 +528,9 @@ namespace DorbeTro.Screenshot
         /// </summary>
         private void DrawCanvasThreadMain()
         {
-            // oneQueue keeps its last value between loops and is only replaced when the queue has
+            // oneEvent keeps its last value between loops and is only replaced when the queue has
             // entries.
-            DrawCanvasEventLog oneQueue = null;
+            DrawCanvasEventLog oneEvent = null;
             bool isqueueConsumed = false;
             while (_drawCanvasThreadIsRunning)
             {
@@ -547,7 +547,7 @@ namespace DorbeTro.Screenshot
                             {
                                 _drawCanvasQueue.Dequeue();
                             }
-                            oneQueue = _drawCanvasQueue.Dequeue();
+                            oneEvent = _drawCanvasQueue.Dequeue();
                         }
                         else
                         {
@@ -557,7 +557,7 @@ namespace DorbeTro.Screenshot
                             {
                                 _drawCanvasQueue.Dequeue();
                             }
-                            oneQueue = _drawCanvasQueue.Dequeue();
+                            oneEvent = _drawCanvasQueue.Dequeue();
                         }
                         isqueueConsumed = true;
                     }
@@ -570,17 +570,17 @@ namespace DorbeTro.Screenshot
                 //繪圖以及釋出全域kye。
                 if (isqueueConsumed)
                 {
-                    if (oneQueue != null)
+                    if (oneEvent != null)
                     {
                         if (!OtherMode)
                         {
                             // Drawing happens outside the queue lock, so the UI thread can keep
                             // adding entries meanwhile.
-                            DrawCanvas_MultiVersion(oneQueue, new DrawCanvasEventArgs(CanvasGra, OpaqueCanvasGra));
+                            DrawCanvas_MultiVersion(oneEvent, new DrawCanvasEventArgs(CanvasGra, OpaqueCanvasGra));
                         }
                         else
                         {
-                            OtherModeDrawCanvas?.Invoke(oneQueue, new DrawCanvasEventArgs(CanvasGra, OpaqueCanvasGra));
+                            OtherModeDrawCanvas?.Invoke(oneEvent, new DrawCanvasEventArgs(CanvasGra, OpaqueCanvasGra));
                         }
                     }
                     isqueueConsumed = false;
