@@ -92,7 +92,7 @@ public class ToastNotificationHistoryCompat
     {
         var area = Screen.PrimaryScreen.WorkingArea;
         int bottom = _shown.Count > 0 ? _shown.Min(w => w.Top) : area.Bottom;
-        window.Location = new System.Drawing.Point(area.Right - window.Width - 10, bottom - window.Height - 10);
+        window.Location = new System.Drawing.Point(area.Right - window.Width - ToastWindow.MARGIN, bottom - window.Height - ToastWindow.MARGIN);
         window.FormClosed += (sender, e) => _shown.Remove(window);
         _shown.Add(window);
         // Under Mono, Form.Show handles other messages until its window is mapped (GallaVan's first command

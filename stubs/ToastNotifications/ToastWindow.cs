@@ -13,7 +13,7 @@ namespace Microsoft.Toolkit.Uwp.Notifications;
 internal class ToastWindow : Form
 {
     private const int LOGO_SIZE = 48;
-    private const int MARGIN = 10;
+    internal const int MARGIN = 10;
 
     public ToastWindow(ToastNotification toast, List<string> texts, List<Tuple<string, string>> buttons, Uri appLogo, ToastGenericAppLogoCrop appLogoCrop)
     {
