@@ -61,7 +61,7 @@ public class DorbeTroTests : IDisposable
     }
 
     [Fact]
-    public void D1_ScreenshotButtonOpensEditorOverCapturedScreenWithToolbar()
+    public void ScreenshotButtonOpensEditorOverCapturedScreenWithToolbar()
     {
         OpenEditor();
 
@@ -80,7 +80,7 @@ public class DorbeTroTests : IDisposable
     }
 
     [Fact]
-    public void D2_DrawSuitDrawsRectangleCircleAndLineInChosenColourAndSize()
+    public void DrawSuitDrawsRectangleCircleAndLineInChosenColourAndSize()
     {
         OpenEditor();
         ClickToolbar(ScreenshotEditButtonType.DrawSuit);
@@ -106,7 +106,7 @@ public class DorbeTroTests : IDisposable
     }
 
     [Fact]
-    public void D3_DrawFreeDrawsStrokeOfMoreThanFivePointsOnly()
+    public void DrawFreeDrawsStrokeOfMoreThanFivePointsOnly()
     {
         OpenEditor();
         ClickToolbar(ScreenshotEditButtonType.DrawFree);
@@ -128,7 +128,7 @@ public class DorbeTroTests : IDisposable
     }
 
     [Fact]
-    public void D4_DrawTextAddsEditsAndRemovesLabelsAndEscapeDropsTheBox()
+    public void DrawTextAddsEditsAndRemovesLabelsAndEscapeDropsTheBox()
     {
         OpenEditor();
         ClickToolbar(ScreenshotEditButtonType.DrawText);
@@ -172,7 +172,7 @@ public class DorbeTroTests : IDisposable
     }
 
     [Fact]
-    public void D5_PixelateShowsRegionInUniformCellsUnderTheShapes()
+    public void PixelateShowsRegionInUniformCellsUnderTheShapes()
     {
         OpenEditor();
         ClickToolbar(ScreenshotEditButtonType.DrawSuit);
@@ -198,7 +198,7 @@ public class DorbeTroTests : IDisposable
     }
 
     [Fact]
-    public void D6_TargetSelectsByRubberBandClickCtrlClickAndCtrlA_MovesAndDeletes()
+    public void TargetSelectsByRubberBandClickCtrlClickAndCtrlA_MovesAndDeletes()
     {
         OpenEditor();
         ClickToolbar(ScreenshotEditButtonType.DrawSuit);
@@ -240,7 +240,7 @@ public class DorbeTroTests : IDisposable
     }
 
     [Fact]
-    public void D7_RevertAndCancelRevertUndoAndRedoEachKindOfEdit_ToolbarShowsWhen()
+    public void RevertAndCancelRevertUndoAndRedoEachKindOfEdit_ToolbarShowsWhen()
     {
         OpenEditor();
         Assert.False(ToolbarButtonEnabled(ScreenshotEditButtonType.Revert));
@@ -298,7 +298,7 @@ public class DorbeTroTests : IDisposable
     }
 
     [Fact]
-    public void D8_EnterSavesEditedPngAndEscapeOrRightClickLeavesWithoutSaving()
+    public void EnterSavesEditedPngAndEscapeOrRightClickLeavesWithoutSaving()
     {
         string pictures = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.DoNotVerify);
         string[] before = Directory.Exists(pictures) ? Directory.GetFiles(pictures, "*.png") : new string[0];

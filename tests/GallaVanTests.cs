@@ -43,7 +43,7 @@ public class GallaVanTests : IDisposable
     }
 
     [Fact]
-    public void G1_ShowNotificationShowsTitleMessageAndImage_ClickRunsLaunchArgs()
+    public void ShowNotificationShowsTitleMessageAndImage_ClickRunsLaunchArgs()
     {
         string logo = Path.Combine(_folder, "logo.png");
         using (var bitmap = new Bitmap(48, 48))
@@ -76,7 +76,7 @@ public class GallaVanTests : IDisposable
     }
 
     [Fact]
-    public void G2_IncommingCallButtonsRunAnswerAndHangupArgs_BodyRunsLaunchArgs()
+    public void IncommingCallButtonsRunAnswerAndHangupArgs_BodyRunsLaunchArgs()
     {
         string[] call = { "G2 call", "calling", Script("body"), "", "", "Yes", Script("answer"), "No", Script("hangup") };
         Send("IncommingCall", call);
@@ -102,7 +102,7 @@ public class GallaVanTests : IDisposable
     }
 
     [Fact]
-    public void G3_CloseIncomingCallRemovesOnlyTheCallToast()
+    public void CloseIncomingCallRemovesOnlyTheCallToast()
     {
         Send("IncommingCall", "G3 call");
         Send("ShowNotification", "G3 plain");
@@ -115,7 +115,7 @@ public class GallaVanTests : IDisposable
     }
 
     [Fact]
-    public void G4_ProcessEndsWhenInputEnds_UnknownCmdAndBadLinesIgnored()
+    public void ProcessEndsWhenInputEnds_UnknownCmdAndBadLinesIgnored()
     {
         Send("ShowNotification", "G4 before");
         _gallaVan.StandardInput.WriteLine("{\"cmd\":\"Unknown\",\"args\":[]}");
