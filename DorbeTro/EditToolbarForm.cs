@@ -19,14 +19,9 @@ namespace DorbeTro
         private const int TOOLBAR_BUTTON_SIZE = 40;
 
         /// <summary>
-        /// BaseToolbar 自動佈置時按鈕左側的間距
-        /// </summary>
-        private const int TOOLBAR_BUTTON_RANGE = 10;
-
-        /// <summary>
         /// 工具列的高度(按鈕上下各留 BaseToolbar 的 8 像素)
         /// </summary>
-        private const int TOOLBAR_HEIGHT = TOOLBAR_BUTTON_SIZE + 16;
+        private const int TOOLBAR_HEIGHT = TOOLBAR_BUTTON_SIZE + BaseToolbar.TOOLBAR_VIEW_AND_BUTTON_RANGE * 2;
 
         /// <summary>
         /// 選取中的按鈕外框顏色
@@ -271,7 +266,7 @@ namespace DorbeTro
         private BaseToolbar CreateToolbar(Enum buttonType, EventHandler buttonOnClick)
         {
             int buttonCount = Enum.GetValues(buttonType.GetType()).Length;
-            BaseToolbar toolbar = new BaseToolbar(new Size((TOOLBAR_BUTTON_SIZE + TOOLBAR_BUTTON_RANGE) * buttonCount + TOOLBAR_BUTTON_RANGE, TOOLBAR_HEIGHT), new Label { Size = new Size(TOOLBAR_BUTTON_SIZE, TOOLBAR_BUTTON_SIZE) }, buttonType);
+            BaseToolbar toolbar = new BaseToolbar(new Size((TOOLBAR_BUTTON_SIZE + BaseToolbar.BUTTON_AND_BUTTON_RANGE) * buttonCount + BaseToolbar.BUTTON_AND_BUTTON_RANGE, TOOLBAR_HEIGHT), new Label { Size = new Size(TOOLBAR_BUTTON_SIZE, TOOLBAR_BUTTON_SIZE) }, buttonType);
             toolbar.Click += buttonOnClick;
             toolbar.ButtonPaint += this.ToolbarButtonOnPaint;
             // BaseToolbar's own hover Refresh does not reach its buttons under Mono, so the button itself is repainted.

@@ -93,12 +93,12 @@ namespace DorbeTro.Screenshot
         /// This is the gap in pixels from the toolbar's top edge to each button when the automatic
         /// layout is used.
         /// </summary>
-        private const int TOOLBAR_VIEW_AND_BUTTON_RANGE = 8;           // 視覺物與工具按鈕的距離。
+        internal const int TOOLBAR_VIEW_AND_BUTTON_RANGE = 8;           // 視覺物與工具按鈕的距離。
         /// <summary>
         /// This is the horizontal gap in pixels before each button when the automatic layout is
         /// used.
         /// </summary>
-        private const int BUTTON_AND_BUTTON_RANGE = 10;              // 工具按鈕與工具按鈕之間的距離。
+        internal const int BUTTON_AND_BUTTON_RANGE = 10;              // 工具按鈕與工具按鈕之間的距離。
         private readonly Panel _toolbarPanel;                   // 工具列外觀物件。
         private readonly BaseToolbarMode _mode;                    // 控制項的模式。
         /// <summary>
